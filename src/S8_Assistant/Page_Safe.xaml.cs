@@ -1,0 +1,126 @@
+namespace S8_Assistant
+{
+    using RendaRo;
+    using System;
+    using System.Collections.Generic;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Media;
+
+    public partial class Page_Safe : Page
+    {
+        public Page_Safe()
+        {
+            this.InitializeComponent();
+        }
+
+        public void ShowParameter()
+        {
+            uint num = SGlobalVariable.EP_FType_FS & 15;
+            if ((num & 1) == 0)
+            {
+                this.RB_Hover.IsChecked = true;
+            }
+            else
+            {
+                this.RB_GoHome.IsChecked = true;
+            }
+            this.TB_AlarmVol.Text = (((double) SGlobalVariable.EP_AlarmVol) / 10).ToString();
+            this.TB_LandVol.Text = (((double) SGlobalVariable.EP_LandingVol) / 10).ToString();
+            this.TB_LandVol.Foreground = Brushes.Black;
+            this.TB_AlarmVol.Foreground = Brushes.Black;
+            this.TB_Diameter.Foreground = Brushes.Black;
+            this.TB_Altitude.Foreground = Brushes.Black;
+            this.CB_SafeAltitude.SelectedIndex = SGlobalVariable.EP_SafeAltitude - 3;
+            this.TB_Diameter.Text = (SGlobalVariable.EP_RadiusLimit * 4).ToString();
+            this.TB_Altitude.Text = SGlobalVariable.EP_AltitudeLimit.ToString();
+            if (SGlobalVariable.EP_NavMaxSpeed < 4)
+            {
+                SGlobalVariable.EP_NavMaxSpeed = 4;
+            }
+            if (SGlobalVariable.EP_NavMaxSpeed > 12)
+            {
+                SGlobalVariable.EP_NavMaxSpeed = 12;
+            }
+            this.CB_MFSpeed.SelectedIndex = SGlobalVariable.EP_NavMaxSpeed - 4;
+            if (SGlobalVariable.EP_AOC_CIR == 2)
+            {
+                this.RB_CH62_Cir.IsChecked = true;
+            }
+            else
+            {
+                this.RB_CH62_AOC.IsChecked = true;
+            }
+            this.S_StickScale.Value = (double) SGlobalVariable.EP_Stick_Scale;
+        }
+
+        public void Time2CallEventHandler(object sender)
+        {
+        }
+
+        public void TimeCallEventHandler(object sender)
+        {
+            if (base.IsLoaded)
+            {
+                SGlobalVariable.ReadParameterFromAircraft();
+            }
+        }
+
+        public void UpdateParameterTable()
+        {
+            try
+            {
+                SGlobalVariable.EP_AlarmVol = (byte) (Convert.ToDouble(this.TB_AlarmVol.Text) * 10);
+                SGlobalVariable.EP_LandingVol = (byte) (Convert.ToDouble(this.TB_LandVol.Text) * 10);
+                uint num = SGlobalVariable.EP_FType_FS & 240;
+                bool? isChecked = this.RB_GoHome.IsChecked;
+                if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
+                {
+                    num |= 1;
+                }
+                SGlobalVariable.EP_FType_FS = (byte) num;
+                SGlobalVariable.EP_SafeAltitude = (byte) (this.CB_SafeAltitude.SelectedIndex + 3);
+                SGlobalVariable.EP_RadiusLimit = (byte) (Convert.ToDouble(this.TB_Diameter.Text) / 4);
+                SGlobalVariable.EP_AltitudeLimit = (byte) Convert.ToDouble(this.TB_Altitude.Text);
+                SGlobalVariable.EP_NavMaxSpeed = (byte) (this.CB_MFSpeed.SelectedIndex + 4);
+                isChecked = this.RB_CH62_Cir.IsChecked;
+                if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
+                {
+                    SGlobalVariable.EP_AOC_CIR = 2;
+                }
+                else
+                {
+                    SGlobalVariable.EP_AOC_CIR = 1;
+                }
+                SGlobalVariable.EP_Stick_Scale = (byte) this.S_StickScale.Value;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void TB_KeyDown(object sender, KeyEventArgs e)
+        {
+            ((TextBox) sender).Foreground = Brushes.Red;
+        }
+
+        private void TB_MouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            double num;
+            if (!double.TryParse(((TextBox) sender).Text, out num))
+            {
+                return;
+            }
+            if (e.Delta > 0)
+            {
+                num += 0.1;
+            }
+            else
+            {
+                num -= 0.1;
+            }
+            ((TextBox) sender).Text = num.ToString();
+        }
+    }
+}
