@@ -77,8 +77,8 @@ namespace S8_Assistant
         Page_AirCraftFrame  mPage_AirCraftFrame;
         Page_Safe mPage_Safe;
         Page_System mPage_System;
-        Page_DataView mPage_DataView;
-        Page_StateView_Map mPage_StateView;
+        Page_SensorView mPage_DataView;
+        Page_StateView mPage_StateView;
 
         /// <summary>
         /// Raises the periodic and parameter events the pages subscribe to, and carries out
@@ -186,8 +186,8 @@ namespace S8_Assistant
                 mPage_StableSetting = new Page_StableSetting();
                 mPage_Safe = new Page_Safe();
                 mPage_System = new Page_System();
-                mPage_StateView = new Page_StateView_Map();
-                mPage_DataView = new Page_DataView();
+                mPage_StateView = new Page_StateView();
+                mPage_DataView = new Page_SensorView();
                 mLogic1 = new Logic1();
 
                 //===================== time call back 
@@ -211,7 +211,7 @@ namespace S8_Assistant
                 // the save state.
                 mLogic1.UpdateParamterToUI += new Logic1.TimeCallEventHandler(CallBack_UpdateParameterToUI);
                 mLogic1.UpdateParamterFromUI += new Logic1.TimeCallEventHandler(CallBack_UpdateParameterFromUI);
-                mLogic1.ReadyToSaveParameter += new RendaRo.Logic1.TimeCallEventHandler(CallBack_ReadytoSave);
+                mLogic1.ReadyToSaveParameter += new Logic1.TimeCallEventHandler(CallBack_ReadytoSave);
                 
             }
         }

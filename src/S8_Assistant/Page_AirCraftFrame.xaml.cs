@@ -79,7 +79,7 @@ namespace S8_Assistant
                 path.Fill = Brushes.Red;
             }
 
-            int frame = SGlobalVariable.EP_FType_FS >> 4 & 15;
+            int frame = (int)(SGlobalVariable.EP_FType_FS >> 4 & 15);
             if (frame > paths.Length - 1)
             {
                 frame = paths.Length - 1;

@@ -35,6 +35,24 @@ namespace S8_Assistant
             this.ShowWorkMode();
         }
 
+        public void TimeCallEventHandler(object sender)
+        {
+            if (base.IsLoaded)
+            {
+                SGlobalVariable.ReadParameterFromAircraft();
+            }
+        }
+
+        // Asks the flight controller for record data while the page is shown.
+        public void Time2CallEventHandler(object sender)
+        {
+            if (base.IsLoaded)
+            {
+                byte[] data = new byte[1];
+                SGlobalVariable.mUsbCommunication.SenderPackToUsart(ref data, SGlobalVariable.CI_GetRecData, 0);
+            }
+        }
+
         private void ShowWorkMode()
         {
             byte[] numArray = new byte[] { 1, 2, 4, 8, 0x20 };
