@@ -38,7 +38,7 @@ namespace OscilloscopeControl
         public int[]        LineZero;
         /// <summary>
         /// Indexed [line, sample] and stored row by row, so line i's samples are contiguous from
-        /// element i × LineLength; the Marshal copies rely on that layout.
+        /// element i × LineLength; the block copies rely on that layout.
         /// </summary>
         public int[,]       LineData = null;
         public Int32        LineLength = 0;
@@ -65,8 +65,8 @@ namespace OscilloscopeControl
         public int DataFillCnt = 0;
         
         /// <summary>
-        /// timer_Tick overwrites this with LineLength, so once the timer has run WriteData wraps at
-        /// the buffer length.
+        /// CreateLine and timer_Tick set this to LineLength, so WriteData wraps at the buffer
+        /// length.
         /// </summary>
         public int MaxPointNumber = 1000;
         #endregion
@@ -91,6 +91,7 @@ namespace OscilloscopeControl
         /// <param name="redrawrate">redraw rate in Hz</param>
         public void StartWork(int redrawrate)
         {
+            if (TimerSP != null) TimerSP.Stop();
             TimerSP = new DispatcherTimer();
             // The interval is 1000 / redrawrate ms, so 20 Hz gives 50 ms; a rate of 0 throws
             // DivideByZeroException, and rates above 1000 give a zero interval.
@@ -148,6 +149,7 @@ namespace OscilloscopeControl
             DataFillCnt=0;
             DisplayIndex=0;
             LineLength=linelen;
+            MaxPointNumber = linelen;
 
             LineName = new string[LineNameList.Length];
             LineColor = new Color[LineNameList.Length];
@@ -185,21 +187,20 @@ namespace OscilloscopeControl
 
         void Label1_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // The label name l3 gives index 3; the dialog gets the line's colour, scale and name,
-            // the number shown after the label's line break as its zero, and a copy of the samples
-            // from DisplayIndex up to DataFillCnt.
+            // The label name l3 gives index 3; the dialog gets the line's colour, scale, name and
+            // zero, and a copy of the samples from DisplayIndex up to DataFillCnt, empty when the
+            // fill position lies before DisplayIndex.
             int index = Convert.ToInt32(((Label)sender).Name.Substring(1));
             W_Osc_ItemAttribute wjs = new W_Osc_ItemAttribute();
             wjs.plinecolor = LineColor[index];
-            wjs.plinezero = Convert.ToInt32(((Label)sender).Content.ToString().Substring(((Label)sender).Content.ToString().IndexOf('\n') + 1));
+            wjs.plinezero = LineZero[index];
             wjs.plinescale = LineZoom[index];
             wjs.linename = LineName[index];
-            wjs.LineData = new int[DataFillCnt - DisplayIndex];
+            wjs.LineData = new int[Math.Max(0, DataFillCnt - DisplayIndex)];
             wjs.Title = ((Label)sender).Content.ToString();
             // The element offset LineLength × index + DisplayIndex finds that range in the
-            // row-by-row buffer.
-            IntPtr ptSrc = Marshal.UnsafeAddrOfPinnedArrayElement(LineData, (int)LineLength * index + (int)DisplayIndex);
-            Marshal.Copy(ptSrc, wjs.LineData, 0, wjs.LineData.Length);
+            // row-by-row buffer, at 4 bytes an element.
+            Buffer.BlockCopy(LineData, ((int)LineLength * index + (int)DisplayIndex) * 4, wjs.LineData, 0, wjs.LineData.Length * 4);
             // ShowDialog blocks until the dialog closes; its colour, zero and scale are then
             // written back to the line.
             wjs.ShowDialog();
@@ -250,8 +251,8 @@ namespace OscilloscopeControl
         private void timer_Tick(object sender, EventArgs e)
         {
             if (Osc1 == null) return;
-            // The WaveControl gets only the interval's millisecond component.
-            Osc1.UpdateInterval_ms = TimerSP.Interval.Milliseconds;
+            // The WaveControl gets the whole interval in milliseconds.
+            Osc1.UpdateInterval_ms = (int)TimerSP.Interval.TotalMilliseconds;
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
             MaxPointNumber = LineLength;
@@ -274,7 +275,8 @@ namespace OscilloscopeControl
             }
             // Clamps the window to the filled data and, once more than a screen is filled, pins
             // its end to the newest sample; for example, screen 500, DataFillCnt 700 and StartTime
-            // 200 give index 201 and length 499, then index 200, drawing samples 200–698.
+            // 200 give index 201 and length 499, then index 200 and length 500, drawing samples
+            // 200–699.
             DisplayLen = Osc1.MaxDrawLineLength;
             if (DataFillCnt < Osc1.MaxDrawLineLength)
                 DisplayLen = DataFillCnt;
@@ -283,7 +285,10 @@ namespace OscilloscopeControl
             else if (DisplayIndex + DisplayLen > DataFillCnt)
                 DisplayLen = DataFillCnt - DisplayIndex;
             if (DisplayLen < Osc1.MaxDrawLineLength && DataFillCnt > Osc1.MaxDrawLineLength)
+            {
                 DisplayIndex = DataFillCnt - Osc1.MaxDrawLineLength;
+                DisplayLen = Osc1.MaxDrawLineLength;
+            }
             // Keeps the window inside the buffer.
             if (DisplayIndex + DisplayLen >= MaxPointNumber)
                 DisplayIndex = MaxPointNumber - DisplayLen;
@@ -294,9 +299,7 @@ namespace OscilloscopeControl
                     //获取数据
                     TestDataList = new int[DisplayLen];
                     // Start of line i, then DisplayIndex ints further on at 4 bytes each.
-                    IntPtr ptSrc = Marshal.UnsafeAddrOfPinnedArrayElement(LineData, (int)LineLength * i);
-                    ptSrc = ptSrc + (int)DisplayIndex * 4;
-                    Marshal.Copy(ptSrc, TestDataList, 0, (int)DisplayLen);
+                    Buffer.BlockCopy(LineData, ((int)LineLength * i + (int)DisplayIndex) * 4, TestDataList, 0, (int)DisplayLen * 4);
                     Osc1.DrawLineData(TestDataList, (int)0, (int)DisplayLen, LineColor[i], LineZoom[i], LineZero[i]);
                 }
             }
@@ -328,7 +331,7 @@ namespace OscilloscopeControl
             if (DataFillCnt >= MaxPointNumber)//循环使用  清零
             {
                 DataFillCnt = 0;
-                Osc1.StartTime = 0;
+                if (Osc1 != null) Osc1.StartTime = 0;
             }
         }
         #endregion

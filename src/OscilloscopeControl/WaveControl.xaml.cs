@@ -104,6 +104,7 @@ namespace OscilloscopeControl
             PointF pointF = point1.AsGdiPointF();
             PointF pointF2 = point2.AsGdiPointF();
             this.GDIGraphics.DrawLine(pen, pointF, pointF2);
+            pen.Dispose();
         }
 
         public void DrawLines(List<Point> points, System.Windows.Media.Color color, float thickness)
@@ -121,12 +122,14 @@ namespace OscilloscopeControl
                 array[i] = points[i].AsGdiPointF();
             }
             this.GDIGraphics.DrawLines(pen, array);
+            pen.Dispose();
         }
 
 
         public void DrawLine(int x1, int y1, int x2, int y2, System.Windows.Media.Color c)
         {
-            this.GDIGraphics.DrawLine(new System.Drawing.Pen(c.AsGdiColor()), new PointF(((float)x1), ((float)y1)), new PointF(((float)x2), ((float)y2)));
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(c.AsGdiColor()))
+                this.GDIGraphics.DrawLine(pen, new PointF(((float)x1), ((float)y1)), new PointF(((float)x2), ((float)y2)));
         }
 
         private void InitializeBitMap()
@@ -172,6 +175,10 @@ namespace OscilloscopeControl
         private WriteableBitmap wBitMap;
         private bool IsMouseKeyDown = false;
         private Point MousePointOnPress;
+        /// <summary>
+        /// Where the right button went down, relative to the plot area; it anchors SelectRect.
+        /// </summary>
+        private Point SelectPointOnPress;
         private bool IsKeyDown = false;
         /// <summary>
         /// Event_SizeChanged holds this while it swaps the buffer and the Graphics, so a thread
@@ -189,7 +196,7 @@ namespace OscilloscopeControl
         public int GridHeight = 25;
         /// <summary>
         /// Number of samples that fit to the right of the label column, set on each size change;
-        /// for example (450 - 50) / 2 = 200.
+        /// for example (450 - 50) / 2 = 200, and 0 when the control is narrower than the column.
         /// </summary>
         public int MaxDrawLineLength;
         /// <summary>
@@ -249,7 +256,7 @@ namespace OscilloscopeControl
             BitmapHeight = (int)((FrameworkElement)this.Content).ActualHeight;
 
             this.InitializeBitMap();
-            this.MaxDrawLineLength = (BitmapWidth - HeadWidth) / StepLen;
+            this.MaxDrawLineLength = Math.Max(0, (BitmapWidth - HeadWidth) / StepLen);
             this.Mut_BitMapMem.ReleaseMutex();
         }
         public void RefreshBitMap()
@@ -326,6 +333,7 @@ namespace OscilloscopeControl
                 {
                     SelectRect.X = 0;
                 }
+                SelectPointOnPress = SelectRect.TopLeft;
             }
             else
                 IsKeyDown = false;
@@ -337,10 +345,10 @@ namespace OscilloscopeControl
             {
                 if (System.Windows.Input.Mouse.GetPosition(img1).X > HeadWidth)
                 {
-                    // Rect(Point, Point) spans both points in either order, so dragging left or up
-                    // still gives a non-negative size. The rectangle is only updated while the
-                    // pointer is right of the label column.
-                    SelectRect = new System.Windows.Rect(SelectRect.TopLeft, new System.Windows.Point(System.Windows.Input.Mouse.GetPosition(img1).X - HeadWidth, System.Windows.Input.Mouse.GetPosition(img1).Y));
+                    // Rect(Point, Point) spans the press point and the pointer in either order, so
+                    // dragging left or up still gives a non-negative size. The rectangle is only
+                    // updated while the pointer is right of the label column.
+                    SelectRect = new System.Windows.Rect(SelectPointOnPress, new System.Windows.Point(System.Windows.Input.Mouse.GetPosition(img1).X - HeadWidth, System.Windows.Input.Mouse.GetPosition(img1).Y));
                 }
             }
             // Taking focus on every move lets the Preview key handlers fire while the pointer is
@@ -353,9 +361,9 @@ namespace OscilloscopeControl
             StartTime += (int)(dx);
             if (StartTime < 0) StartTime = 0;
             double dy = System.Windows.Input.Mouse.GetPosition(img1).Y - MousePointOnPress.Y;
-            // Pixel movement is divided by Scale to get signal units and then truncated: at Scale
-            // 2, a 10 pixel drag down raises WaveZero by 5.
-            WaveZero += (int)(dy/Scale);
+            // Pixel movement is divided by Scale to get signal units: at Scale 2, a 10 pixel drag
+            // down raises WaveZero by 5.
+            WaveZero += dy/Scale;
             MousePointOnPress = System.Windows.Input.Mouse.GetPosition(img1);
         }
 
@@ -455,7 +463,8 @@ namespace OscilloscopeControl
                 return;
             }
             this.Clear(this._BackgroundColor);
-            this.GDIGraphics.DrawRectangle(new System.Drawing.Pen(this._BackLineColor.AsGdiColor(), 1f), new System.Drawing.Rectangle(0, 0, this.BitmapWidth - 1, this.BitmapHeight - 1));
+            using (System.Drawing.Pen border = new System.Drawing.Pen(this._BackLineColor.AsGdiColor(), 1f))
+                this.GDIGraphics.DrawRectangle(border, new System.Drawing.Rectangle(0, 0, this.BitmapWidth - 1, this.BitmapHeight - 1));
             int num = this.BitmapWidth / 2;
             int num2 = this.BitmapHeight / 2;
             Font font = new Font("Arial", 8f);
@@ -465,7 +474,8 @@ namespace OscilloscopeControl
             StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Far;
             this.DrawLine(this.HeadWidth, num2, this.BitmapWidth - 1, num2, System.Windows.Media.Colors.Black);
-            this.GDIGraphics.DrawString(this.WaveZero.ToString("F1"), font, new SolidBrush(System.Windows.Media.Colors.Black.AsGdiColor()), new System.Drawing.Rectangle(0, num2 - 7, this.HeadWidth, 16), stringFormat);
+            using (SolidBrush black = new SolidBrush(System.Windows.Media.Colors.Black.AsGdiColor()))
+                this.GDIGraphics.DrawString(this.WaveZero.ToString("F1"), font, black, new System.Drawing.Rectangle(0, num2 - 7, this.HeadWidth, 16), stringFormat);
 
             // Lines go out from the centre in both directions every GridHeight pixels and stop
             // within 16 pixels of the edges so the labels fit. A line i pixels below the centre is
@@ -510,6 +520,10 @@ namespace OscilloscopeControl
             // SelectRect X is relative to the plot area, so HeadWidth is added back; the
             // coordinates are truncated to whole pixels.
             this.GDIGraphics.DrawRectangle(pen, new System.Drawing.Rectangle(((int)this.SelectRect.X) + this.HeadWidth, (int)this.SelectRect.Y, (int)this.SelectRect.Width, (int)this.SelectRect.Height));
+            pen.Dispose();
+            stringFormat.Dispose();
+            brush.Dispose();
+            font.Dispose();
         }
     }
 }

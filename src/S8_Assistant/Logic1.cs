@@ -130,9 +130,8 @@ namespace S8_Assistant
             {
                 string savepath = fpatch;
 
-                IntPtr pArray = Marshal.UnsafeAddrOfPinnedArrayElement(SGlobalVariable.SysEEPRom, 0);   //简单理解为pArray指向了SEEPRom数组
                 byte[] datarray = new byte[SGlobalVariable.SysEEPRom.Length * 4];   //一个参数由4个字节表示
-                Marshal.Copy(pArray, datarray, 0, datarray.Length);     //把数组的数据"拷贝到"名为datarray的字节数组里
+                Buffer.BlockCopy(SGlobalVariable.SysEEPRom, 0, datarray, 0, datarray.Length);     //把数组的数据"拷贝到"名为datarray的字节数组里
                 File.WriteAllBytes(savepath, datarray);                   //写入文件，若找不到会自动创建
             }
             catch (Exception s)
@@ -261,7 +260,8 @@ namespace S8_Assistant
             }
             if (cmd == SGlobalVariable.CI_GetRecData)
             {
-                SGlobalVariable.RecordData = (SGlobalVariable.tRecordData)BytesToStruts(databuf, SGlobalVariable.RecordData.GetType());
+                object record = BytesToStruts(databuf, SGlobalVariable.RecordData.GetType());
+                if (record != null) SGlobalVariable.RecordData = (SGlobalVariable.tRecordData)record;
                 return;
             }
 

@@ -112,6 +112,10 @@ namespace S8_Assistant
         /// </summary>
         Win_Startup StartUpWindows;
         /// <summary>
+        /// Set once the splash has loaded inside its ShowDialog, so DoClose never comes first.
+        /// </summary>
+        ManualResetEvent StartUpShown = new ManualResetEvent(false);
+        /// <summary>
         /// Shows an error and closes the window when the current Windows user is not in the
         /// Administrators role; any exception from the identity lookup is ignored and the window
         /// stays open.
@@ -247,6 +251,7 @@ namespace S8_Assistant
 
             // The splash stays up until this point, and the administrator check after it may still
             // close the main window.
+            StartUpShown.WaitOne();
             this.StartUpWindows.DoClose();
             CheckAdministrator();
         }
@@ -316,8 +321,11 @@ namespace S8_Assistant
                 if(cmd == SGlobalVariable.CI_GetRecData)//recordata
                 {
                     // A record-data reply is unpacked into the global RecordData structure before
-                    // the state map and data chart read it.
-                    SGlobalVariable.RecordData = (SGlobalVariable.tRecordData)Logic1.BytesToStruts(databuf, SGlobalVariable.RecordData.GetType());
+                    // the state map and data chart read it; a reply shorter than the structure is
+                    // dropped.
+                    object record = Logic1.BytesToStruts(databuf, SGlobalVariable.RecordData.GetType());
+                    if (record == null) return;
+                    SGlobalVariable.RecordData = (SGlobalVariable.tRecordData)record;
                     mPage_StateView.ShowParameter();
                     mPage_DataView.ShowParameter();
                 } 
@@ -333,6 +341,7 @@ namespace S8_Assistant
         public void ThreadShowInit()
         {
             StartUpWindows = new Win_Startup();
+            StartUpWindows.Loaded += delegate { StartUpShown.Set(); };
             StartUpWindows.ShowDialog();
         }
 
@@ -418,10 +427,10 @@ namespace S8_Assistant
             switch (msg)
             {
                 case WM_NCHITTEST:
-                    // lParam packs the cursor's screen X in its low 16 bits and its Y in the high
-                    // 16 bits.
-                    mousePoint.X = (int)(lParam.ToInt32() & 0xffff);
-                    mousePoint.Y = (int)(lParam.ToInt32() >> 16);
+                    // lParam packs the cursor's screen X in its low 16 bits and its Y in the next
+                    // 16 bits, both signed; ToInt64 takes it whole in a 64-bit process too.
+                    mousePoint.X = (short)(lParam.ToInt64() & 0xffff);
+                    mousePoint.Y = (short)(lParam.ToInt64() >> 16);
                     handled = true;
                     // Both distances to the bottom-right corner must be within agWidth; for
                     // example, Left 100 and ActualWidth 1000 with cursor X 1095 gives 5, which

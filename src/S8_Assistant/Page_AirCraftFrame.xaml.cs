@@ -62,11 +62,13 @@ namespace S8_Assistant
         {
             TextBox[] boxes = GetMotorTextBoxes();
             sbyte[] mix = new sbyte[32];
+            bool valid = true;
             for (int i = 0; i < mix.Length; i++)
             {
-                mix[i] = (sbyte)Convert.ToInt32(boxes[i].Text);
+                valid &= sbyte.TryParse(boxes[i].Text, out mix[i]);
             }
-            WriteMotorMix(mix);
+            // A box that holds no number from -128 to 127 leaves the stored mix as it is.
+            if (valid) WriteMotorMix(mix);
 
             SGlobalVariable.EP_GasBias = (sbyte)(int)SD_StartGas.Value;
         }
@@ -84,7 +86,9 @@ namespace S8_Assistant
             {
                 frame = paths.Length - 1;
             }
-            switchmap(frame);
+            // Only the frame is marked; the stored motor mix is shown as read, not the frame's
+            // default table.
+            paths[frame].Fill = new SolidColorBrush(Color.FromArgb(255, 8, 255, 0));
 
             sbyte[] mix = new sbyte[32];
             int word = 0;
@@ -124,6 +128,13 @@ namespace S8_Assistant
                 mix[i] = FrameMixTable[x, i];
             }
             WriteMotorMix(mix);
+
+            // The boxes show the frame's table, so UpdateParameterTable takes it.
+            TextBox[] boxes = GetMotorTextBoxes();
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                boxes[i].Text = mix[i].ToString("000");
+            }
         }
 
         private void FS_X4_MouseDown(object sender, MouseButtonEventArgs e)

@@ -69,10 +69,11 @@ namespace S8_Assistant
 
         public void UpdateParameterTable()
         {
+            int[] before = (int[]) SGlobalVariable.SysEEPRom.Clone();
             try
             {
-                SGlobalVariable.EP_AlarmVol = (byte) (Convert.ToDouble(this.TB_AlarmVol.Text) * 10);
-                SGlobalVariable.EP_LandingVol = (byte) (Convert.ToDouble(this.TB_LandVol.Text) * 10);
+                SGlobalVariable.EP_AlarmVol = checked((byte) (Convert.ToDouble(this.TB_AlarmVol.Text) * 10));
+                SGlobalVariable.EP_LandingVol = checked((byte) (Convert.ToDouble(this.TB_LandVol.Text) * 10));
                 uint num = SGlobalVariable.EP_FType_FS & 240;
                 bool? isChecked = this.RB_GoHome.IsChecked;
                 if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
@@ -81,8 +82,8 @@ namespace S8_Assistant
                 }
                 SGlobalVariable.EP_FType_FS = (byte) num;
                 SGlobalVariable.EP_SafeAltitude = (byte) (this.CB_SafeAltitude.SelectedIndex + 3);
-                SGlobalVariable.EP_RadiusLimit = (byte) (Convert.ToDouble(this.TB_Diameter.Text) / 4);
-                SGlobalVariable.EP_AltitudeLimit = (byte) Convert.ToDouble(this.TB_Altitude.Text);
+                SGlobalVariable.EP_RadiusLimit = checked((byte) (Convert.ToDouble(this.TB_Diameter.Text) / 4));
+                SGlobalVariable.EP_AltitudeLimit = checked((byte) Convert.ToDouble(this.TB_Altitude.Text));
                 SGlobalVariable.EP_NavMaxSpeed = (byte) (this.CB_MFSpeed.SelectedIndex + 4);
                 isChecked = this.RB_CH62_Cir.IsChecked;
                 if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
@@ -97,6 +98,9 @@ namespace S8_Assistant
             }
             catch (Exception)
             {
+                // A box that holds no number, or one beyond its byte, leaves all of this page's
+                // values as they were.
+                Array.Copy(before, SGlobalVariable.SysEEPRom, before.Length);
             }
         }
 

@@ -24,6 +24,7 @@ namespace S8_Assistant
             H=this.ActualHeight/2;//一半高度对应0度
             double bi=H/90;//如果是90度角 
             H+=pangle*bi;
+            if(H<0)H=0;//below -90 degrees the height stays 0
             IMG_Pitch.Height=H;
             var rotateTransform = new RotateTransform(-rangle);
             IMG_ROLL.RenderTransform = rotateTransform;

@@ -33,11 +33,14 @@ namespace EvneTor.Oscilloscope
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
+            // TryParse uses the current culture; when either box does not hold a number the
+            // dialog stays open with the fields unchanged, so Close is reached only with numbers.
+            double scale;
+            int zero;
+            if (!double.TryParse(LineScale.Text, out scale) || !int.TryParse(LineZero.Text, out zero)) return;
             plinecolor = LineColor.SelectedColor;
-            // Convert uses the current culture and throws on text it cannot parse, so Close is
-            // reached only when both boxes hold numbers.
-            plinescale=Convert.ToDouble(LineScale.Text);
-            plinezero = Convert.ToInt32(LineZero.Text);
+            plinescale = scale;
+            plinezero = zero;
             this.Close();
         }
 
@@ -54,12 +57,12 @@ namespace EvneTor.Oscilloscope
         private void Button_Click_Save(object sender, RoutedEventArgs e)
         {
             // Example: {3, 5, 7} gives "3,5," from the loop and then "7", so the text is 3,5,7
-            // with no trailing comma.
+            // with no trailing comma; an empty LineData gives an empty text.
             int i = 0;
             string str = "";
             for (i = 0; i < LineData.Length-1 ; i++)
                 str += LineData[i].ToString() + ",";
-            str += LineData[i].ToString();
+            if (LineData.Length > 0) str += LineData[i].ToString();
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
             saveFileDialog1.FileName = linename+".txt";  
          
