@@ -200,7 +200,7 @@ namespace OscilloscopeControl
             wjs.Title = ((Label)sender).Content.ToString();
             // The element offset LineLength × index + DisplayIndex finds that range in the
             // row-by-row buffer, at 4 bytes an element.
-            Buffer.BlockCopy(LineData, ((int)LineLength * index + (int)DisplayIndex) * 4, wjs.LineData, 0, wjs.LineData.Length * 4);
+            Buffer.BlockCopy(LineData, (LineLength * index + DisplayIndex) * 4, wjs.LineData, 0, wjs.LineData.Length * 4);
             // ShowDialog blocks until the dialog closes; its colour, zero and scale are then
             // written back to the line.
             wjs.ShowDialog();
@@ -299,8 +299,8 @@ namespace OscilloscopeControl
                     //获取数据
                     TestDataList = new int[DisplayLen];
                     // Start of line i, then DisplayIndex ints further on at 4 bytes each.
-                    Buffer.BlockCopy(LineData, ((int)LineLength * i + (int)DisplayIndex) * 4, TestDataList, 0, (int)DisplayLen * 4);
-                    Osc1.DrawLineData(TestDataList, (int)0, (int)DisplayLen, LineColor[i], LineZoom[i], LineZero[i]);
+                    Buffer.BlockCopy(LineData, (LineLength * i + DisplayIndex) * 4, TestDataList, 0, DisplayLen * 4);
+                    Osc1.DrawLineData(TestDataList, 0, DisplayLen, LineColor[i], LineZoom[i], LineZero[i]);
                 }
             }
             //显示图片
@@ -308,7 +308,7 @@ namespace OscilloscopeControl
             // Milliseconds spent on this tick.
             DrawUseTime = stopWatch.ElapsedMilliseconds;
             // Saved so the next tick starts from this window.
-            Osc1.StartTime = (int)DisplayIndex;
+            Osc1.StartTime = DisplayIndex;
             
         }
         public void WriteData(int[] wdata)

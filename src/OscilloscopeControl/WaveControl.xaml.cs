@@ -99,11 +99,8 @@ namespace OscilloscopeControl
 
         public void DrawLine(Point point1, Point point2, System.Windows.Media.Color color, double thickness)
         {
-            System.Drawing.Color color2 = color.AsGdiColor();
-            System.Drawing.Pen pen = new System.Drawing.Pen(color2, (float)thickness);
-            PointF pointF = point1.AsGdiPointF();
-            PointF pointF2 = point2.AsGdiPointF();
-            this.GDIGraphics.DrawLine(pen, pointF, pointF2);
+            System.Drawing.Pen pen = new System.Drawing.Pen(color.AsGdiColor(), (float)thickness);
+            this.GDIGraphics.DrawLine(pen, point1.AsGdiPointF(), point2.AsGdiPointF());
             pen.Dispose();
         }
 
@@ -114,8 +111,7 @@ namespace OscilloscopeControl
             {
                 return;
             }
-            System.Drawing.Color color2 = color.AsGdiColor();
-            System.Drawing.Pen pen = new System.Drawing.Pen(color2, thickness);
+            System.Drawing.Pen pen = new System.Drawing.Pen(color.AsGdiColor(), thickness);
             PointF[] array = new PointF[points.Count];
             for (int i = 0; i < points.Count; i++)
             {
@@ -129,7 +125,7 @@ namespace OscilloscopeControl
         public void DrawLine(int x1, int y1, int x2, int y2, System.Windows.Media.Color c)
         {
             using (System.Drawing.Pen pen = new System.Drawing.Pen(c.AsGdiColor()))
-                this.GDIGraphics.DrawLine(pen, new PointF(((float)x1), ((float)y1)), new PointF(((float)x2), ((float)y2)));
+                this.GDIGraphics.DrawLine(pen, new PointF(x1, y1), new PointF(x2, y2));
         }
 
         private void InitializeBitMap()
@@ -142,7 +138,7 @@ namespace OscilloscopeControl
             {
                 return;
             }
-            this.BitMapMem = new byte[(long)((ulong)num)];
+            this.BitMapMem = new byte[num];
             // The old pin is released before the new array is pinned, otherwise the old array
             // would stay pinned and could never be collected.
             if (this.BitMapMemHandle.IsAllocated)
@@ -465,7 +461,6 @@ namespace OscilloscopeControl
             this.Clear(this._BackgroundColor);
             using (System.Drawing.Pen border = new System.Drawing.Pen(this._BackLineColor.AsGdiColor(), 1f))
                 this.GDIGraphics.DrawRectangle(border, new System.Drawing.Rectangle(0, 0, this.BitmapWidth - 1, this.BitmapHeight - 1));
-            int num = this.BitmapWidth / 2;
             int num2 = this.BitmapHeight / 2;
             Font font = new Font("Arial", 8f);
             this.GDIGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
@@ -484,11 +479,11 @@ namespace OscilloscopeControl
             for (int i = this.GridHeight; i < (num2 - 16); i += this.GridHeight)
             {
                 int num3 = num2 + i;
-                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, (System.Windows.Media.Color)this._BackLineColor);
+                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, this._BackLineColor);
                 double num4 = this.WaveZero - (i / this.Scale);
                 this.GDIGraphics.DrawString(num4.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, num3 - 7, this.HeadWidth, 16), stringFormat);
                 num3 = num2 - i;
-                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, (System.Windows.Media.Color)this._BackLineColor);
+                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, this._BackLineColor);
                 num4 = this.WaveZero + (i / this.Scale);
                 this.GDIGraphics.DrawString(num4.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, num3 - 7, this.HeadWidth, 16), stringFormat);
             }
@@ -509,8 +504,7 @@ namespace OscilloscopeControl
             }
             while (num6 < this.BitmapWidth)
             {
-                int x = num6;
-                this.DrawLine(x, 0, x, this.BitmapHeight - 1, this.BackLineColor);
+                this.DrawLine(num6, 0, num6, this.BitmapHeight - 1, this.BackLineColor);
                 num6 += num5;
             }
             this.DrawLine(this.HeadWidth, 0, this.HeadWidth, this.BitmapHeight - 1, this.BackLineColor);

@@ -108,7 +108,7 @@ namespace S8_Assistant
                 boxes[i].Text = mix[i].ToString("000");
             }
 
-            SD_StartGas.Value = (double)SGlobalVariable.EP_GasBias;
+            SD_StartGas.Value = SGlobalVariable.EP_GasBias;
         }
 
         public void switchmap(int x)

@@ -52,7 +52,7 @@ namespace S8_Assistant
             {
                 this.RB_CH62_AOC.IsChecked = true;
             }
-            this.S_StickScale.Value = (double) SGlobalVariable.EP_Stick_Scale;
+            this.S_StickScale.Value = SGlobalVariable.EP_Stick_Scale;
         }
 
         public void Time2CallEventHandler(object sender)
@@ -75,8 +75,7 @@ namespace S8_Assistant
                 SGlobalVariable.EP_AlarmVol = checked((byte) (Convert.ToDouble(this.TB_AlarmVol.Text) * 10));
                 SGlobalVariable.EP_LandingVol = checked((byte) (Convert.ToDouble(this.TB_LandVol.Text) * 10));
                 uint num = SGlobalVariable.EP_FType_FS & 240;
-                bool? isChecked = this.RB_GoHome.IsChecked;
-                if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
+                if (this.RB_GoHome.IsChecked == true)
                 {
                     num |= 1;
                 }
@@ -85,8 +84,7 @@ namespace S8_Assistant
                 SGlobalVariable.EP_RadiusLimit = checked((byte) (Convert.ToDouble(this.TB_Diameter.Text) / 4));
                 SGlobalVariable.EP_AltitudeLimit = checked((byte) Convert.ToDouble(this.TB_Altitude.Text));
                 SGlobalVariable.EP_NavMaxSpeed = (byte) (this.CB_MFSpeed.SelectedIndex + 4);
-                isChecked = this.RB_CH62_Cir.IsChecked;
-                if ((isChecked.GetValueOrDefault() == true) && isChecked.HasValue)
+                if (this.RB_CH62_Cir.IsChecked == true)
                 {
                     SGlobalVariable.EP_AOC_CIR = 2;
                 }

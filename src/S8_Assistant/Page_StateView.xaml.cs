@@ -19,8 +19,8 @@ namespace S8_Assistant
 
         public void ShowParameter()
         {
-            this.QModel_Attitude.Rotation((double) -SGlobalVariable.RecordData.fAttX, (double) -SGlobalVariable.RecordData.fAttY, 0.0);
-            RotateTransform transform = new RotateTransform((double) -SGlobalVariable.RecordData.fAttZ);
+            this.QModel_Attitude.Rotation(-SGlobalVariable.RecordData.fAttX, -SGlobalVariable.RecordData.fAttY, 0.0);
+            RotateTransform transform = new RotateTransform(-SGlobalVariable.RecordData.fAttZ);
             this.IMG_Compass.RenderTransform = transform;
             this.TB_CH_Pitch.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_Pitch"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[10];
             this.TB_CH_Roll.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_Roll"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[11];
@@ -28,7 +28,7 @@ namespace S8_Assistant
             this.TB_CH_Yaw.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_Yaw"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[13];
             this.TB_CH_CH5.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_CH5"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[14];
             this.TB_CH_CH6.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_CH6"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[15];
-            this.TB_CH_CH7.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_CH7"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[0x10];
+            this.TB_CH_CH7.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_CH7"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[16];
             this.QModel_RC.Rotation(-(SGlobalVariable.RecordData.RcInput[0] / 10.0), -(SGlobalVariable.RecordData.RcInput[1] / 10.0), -(SGlobalVariable.RecordData.RcInput[3] / 10.0));
             this.PB_Thrittle.Value = SGlobalVariable.RecordData.RcInput[2];
             this.TB_BatteryVoltage.Text = (((double) SGlobalVariable.RecordData.BatterVolatge) / 10).ToString("F1") + "v";
