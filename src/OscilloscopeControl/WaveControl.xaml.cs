@@ -266,9 +266,9 @@ namespace OscilloscopeControl
                 return;
             }
             this.wBitMap.Lock();
-            // Copies the whole buffer every time; the stride of BitmapWidth * 4 matches the row
+            // Copies the whole buffer every time; the stride of BitmapWidth * bpp matches the row
             // layout GDI+ writes.
-            this.wBitMap.WritePixels(new System.Windows.Int32Rect(0, 0, BitmapWidth, BitmapHeight), this.BitMapMem, BitmapWidth * 4, 0);
+            this.wBitMap.WritePixels(new System.Windows.Int32Rect(0, 0, BitmapWidth, BitmapHeight), this.BitMapMem, BitmapWidth * bpp, 0);
             this.wBitMap.AddDirtyRect(new System.Windows.Int32Rect(0, 0, this.BitmapWidth, this.BitmapHeight));
             this.wBitMap.Unlock();
         }
