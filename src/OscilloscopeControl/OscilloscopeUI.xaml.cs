@@ -191,23 +191,23 @@ namespace OscilloscopeControl
             // zero, and a copy of the samples from DisplayIndex up to DataFillCnt, empty when the
             // fill position lies before DisplayIndex.
             int index = Convert.ToInt32(((Label)sender).Name.Substring(1));
-            W_Osc_ItemAttribute wjs = new W_Osc_ItemAttribute();
-            wjs.plinecolor = LineColor[index];
-            wjs.plinezero = LineZero[index];
-            wjs.plinescale = LineZoom[index];
-            wjs.linename = LineName[index];
-            wjs.LineData = new int[Math.Max(0, DataFillCnt - DisplayIndex)];
-            wjs.Title = ((Label)sender).Content.ToString();
+            W_Osc_ItemAttribute attributeWindow = new W_Osc_ItemAttribute();
+            attributeWindow.plinecolor = LineColor[index];
+            attributeWindow.plinezero = LineZero[index];
+            attributeWindow.plinescale = LineZoom[index];
+            attributeWindow.linename = LineName[index];
+            attributeWindow.LineData = new int[Math.Max(0, DataFillCnt - DisplayIndex)];
+            attributeWindow.Title = ((Label)sender).Content.ToString();
             // The element offset LineLength × index + DisplayIndex finds that range in the
             // row-by-row buffer, at 4 bytes an element.
-            Buffer.BlockCopy(LineData, (LineLength * index + DisplayIndex) * 4, wjs.LineData, 0, wjs.LineData.Length * 4);
+            Buffer.BlockCopy(LineData, (LineLength * index + DisplayIndex) * 4, attributeWindow.LineData, 0, attributeWindow.LineData.Length * 4);
             // ShowDialog blocks until the dialog closes; its colour, zero and scale are then
             // written back to the line.
-            wjs.ShowDialog();
-            LineColor[index] = wjs.plinecolor;
-            LineZero[index] = wjs.plinezero;
-            LineZoom[index] = (float)wjs.plinescale;
-            ((Label)sender).Foreground = new SolidColorBrush(wjs.plinecolor);
+            attributeWindow.ShowDialog();
+            LineColor[index] = attributeWindow.plinecolor;
+            LineZero[index] = attributeWindow.plinezero;
+            LineZoom[index] = (float)attributeWindow.plinescale;
+            ((Label)sender).Foreground = new SolidColorBrush(attributeWindow.plinecolor);
         }
 
        

@@ -131,14 +131,14 @@ namespace OscilloscopeControl
         private void InitializeBitMap()
         {
             // Example: 450 by 300 pixels gives 450 * 300 * 4 = 540000 bytes.
-            uint num = (uint)(this.BitmapWidth * this.BitmapHeight * bpp);
+            uint byteCount = (uint)(this.BitmapWidth * this.BitmapHeight * bpp);
             // A zero size occurs before layout; the old buffer, Graphics and bitmap are then kept
             // as they are.
-            if (num == 0u)
+            if (byteCount == 0u)
             {
                 return;
             }
-            this.BitMapMem = new byte[num];
+            this.BitMapMem = new byte[byteCount];
             // The old pin is released before the new array is pinned, otherwise the old array
             // would stay pinned and could never be collected.
             if (this.BitMapMemHandle.IsAllocated)
@@ -151,14 +151,14 @@ namespace OscilloscopeControl
             // Creating the bitmap at the device DPI makes one bitmap pixel map to one device pixel
             // under Stretch.None.
             PresentationSource presentationSource = PresentationSource.FromVisual(this);
-            double x = 96.0;
-            double y = 96.0;
+            double dpiX = 96.0;
+            double dpiY = 96.0;
             if (presentationSource != null)
             {
-                x = 96.0 * presentationSource.CompositionTarget.TransformToDevice.M11;
-                y = 96.0 * presentationSource.CompositionTarget.TransformToDevice.M22;
+                dpiX = 96.0 * presentationSource.CompositionTarget.TransformToDevice.M11;
+                dpiY = 96.0 * presentationSource.CompositionTarget.TransformToDevice.M22;
             }
-            this.wBitMap = new WriteableBitmap(this.BitmapWidth, this.BitmapHeight, x, y, PixelFormats.Bgr32, null);
+            this.wBitMap = new WriteableBitmap(this.BitmapWidth, this.BitmapHeight, dpiX, dpiY, PixelFormats.Bgr32, null);
             this.img1.Source = this.wBitMap;
             this.img1.Stretch = Stretch.None;
             // A new byte array is all zeros, which Bgr32 shows as black, so the grid is drawn and
@@ -461,51 +461,51 @@ namespace OscilloscopeControl
             this.Clear(this._BackgroundColor);
             using (System.Drawing.Pen border = new System.Drawing.Pen(this._BackLineColor.AsGdiColor(), 1f))
                 this.GDIGraphics.DrawRectangle(border, new System.Drawing.Rectangle(0, 0, this.BitmapWidth - 1, this.BitmapHeight - 1));
-            int num2 = this.BitmapHeight / 2;
+            int centerY = this.BitmapHeight / 2;
             Font font = new Font("Arial", 8f);
             this.GDIGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
             this.GDIGraphics.TextContrast = 5;
             SolidBrush brush = new SolidBrush(this._BackLineColor.AsGdiColor());
             StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Far;
-            this.DrawLine(this.HeadWidth, num2, this.BitmapWidth - 1, num2, System.Windows.Media.Colors.Black);
+            this.DrawLine(this.HeadWidth, centerY, this.BitmapWidth - 1, centerY, System.Windows.Media.Colors.Black);
             using (SolidBrush black = new SolidBrush(System.Windows.Media.Colors.Black.AsGdiColor()))
-                this.GDIGraphics.DrawString(this.WaveZero.ToString("F1"), font, black, new System.Drawing.Rectangle(0, num2 - 7, this.HeadWidth, 16), stringFormat);
+                this.GDIGraphics.DrawString(this.WaveZero.ToString("F1"), font, black, new System.Drawing.Rectangle(0, centerY - 7, this.HeadWidth, 16), stringFormat);
 
             // Lines go out from the centre in both directions every GridHeight pixels and stop
             // within 16 pixels of the edges so the labels fit. A line i pixels below the centre is
             // labelled WaveZero - i / Scale and one above it WaveZero + i / Scale; at Scale 2 with
             // GridHeight 25 the labels are 12.5 apart.
-            for (int i = this.GridHeight; i < (num2 - 16); i += this.GridHeight)
+            for (int i = this.GridHeight; i < (centerY - 16); i += this.GridHeight)
             {
-                int num3 = num2 + i;
-                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, this._BackLineColor);
-                double num4 = this.WaveZero - (i / this.Scale);
-                this.GDIGraphics.DrawString(num4.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, num3 - 7, this.HeadWidth, 16), stringFormat);
-                num3 = num2 - i;
-                this.DrawLine(this.HeadWidth, num3, this.BitmapWidth - 1, num3, this._BackLineColor);
-                num4 = this.WaveZero + (i / this.Scale);
-                this.GDIGraphics.DrawString(num4.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, num3 - 7, this.HeadWidth, 16), stringFormat);
+                int lineY = centerY + i;
+                this.DrawLine(this.HeadWidth, lineY, this.BitmapWidth - 1, lineY, this._BackLineColor);
+                double lineValue = this.WaveZero - (i / this.Scale);
+                this.GDIGraphics.DrawString(lineValue.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, lineY - 7, this.HeadWidth, 16), stringFormat);
+                lineY = centerY - i;
+                this.DrawLine(this.HeadWidth, lineY, this.BitmapWidth - 1, lineY, this._BackLineColor);
+                lineValue = this.WaveZero + (i / this.Scale);
+                this.GDIGraphics.DrawString(lineValue.ToString("F1"), font, brush, new System.Drawing.Rectangle(0, lineY - 7, this.HeadWidth, 16), stringFormat);
             }
-            // num5 is the pixel width of 1000 / UpdateInterval_ms samples: with 25 ms and StepLen
-            // 2 it is 80. The first line is offset by the scrolled distance so the lines move with
-            // the data while panning: StartTime 30 gives 60 % 80 = 60 and a first line at 80 + 50
-            // - 60 = 70, then 150 and 230.
-            int num5 = 1000 / this.UpdateInterval_ms;
-            num5 *= this.StepLen;
-            int num6 = (this.StartTime * this.StepLen) % num5;
-            if (num6 != 0)
+            // timeGridStep is the pixel width of 1000 / UpdateInterval_ms samples: with 25 ms and
+            // StepLen 2 it is 80. The first line is offset by the scrolled distance so the lines move
+            // with the data while panning: StartTime 30 gives 60 % 80 = 60 and a first line at 80 +
+            // 50 - 60 = 70, then 150 and 230.
+            int timeGridStep = 1000 / this.UpdateInterval_ms;
+            timeGridStep *= this.StepLen;
+            int timeGridX = (this.StartTime * this.StepLen) % timeGridStep;
+            if (timeGridX != 0)
             {
-                num6 = num5 + (this.HeadWidth - num6);
+                timeGridX = timeGridStep + (this.HeadWidth - timeGridX);
             }
             else
             {
-                num6 = this.HeadWidth;
+                timeGridX = this.HeadWidth;
             }
-            while (num6 < this.BitmapWidth)
+            while (timeGridX < this.BitmapWidth)
             {
-                this.DrawLine(num6, 0, num6, this.BitmapHeight - 1, this.BackLineColor);
-                num6 += num5;
+                this.DrawLine(timeGridX, 0, timeGridX, this.BitmapHeight - 1, this.BackLineColor);
+                timeGridX += timeGridStep;
             }
             this.DrawLine(this.HeadWidth, 0, this.HeadWidth, this.BitmapHeight - 1, this.BackLineColor);
             this.GDIGraphics.DrawString("s" + this.Scale.ToString("F5"), font, brush, new System.Drawing.Rectangle(0, 0, this.HeadWidth, 16), stringFormat);

@@ -17,8 +17,8 @@ namespace S8_Assistant
 
         public void ShowParameter()
         {
-            uint num = SGlobalVariable.EP_FType_FS & 15;
-            if ((num & 1) == 0)
+            uint failsafe = SGlobalVariable.EP_FType_FS & 15;
+            if ((failsafe & 1) == 0)
             {
                 this.RB_Hover.IsChecked = true;
             }
@@ -74,12 +74,12 @@ namespace S8_Assistant
             {
                 SGlobalVariable.EP_AlarmVol = checked((byte) (Convert.ToDouble(this.TB_AlarmVol.Text) * 10));
                 SGlobalVariable.EP_LandingVol = checked((byte) (Convert.ToDouble(this.TB_LandVol.Text) * 10));
-                uint num = SGlobalVariable.EP_FType_FS & 240;
+                uint typeAndFailsafe = SGlobalVariable.EP_FType_FS & 240;
                 if (this.RB_GoHome.IsChecked == true)
                 {
-                    num |= 1;
+                    typeAndFailsafe |= 1;
                 }
-                SGlobalVariable.EP_FType_FS = (byte) num;
+                SGlobalVariable.EP_FType_FS = (byte) typeAndFailsafe;
                 SGlobalVariable.EP_SafeAltitude = (byte) (this.CB_SafeAltitude.SelectedIndex + 3);
                 SGlobalVariable.EP_RadiusLimit = checked((byte) (Convert.ToDouble(this.TB_Diameter.Text) / 4));
                 SGlobalVariable.EP_AltitudeLimit = checked((byte) Convert.ToDouble(this.TB_Altitude.Text));
@@ -109,20 +109,20 @@ namespace S8_Assistant
 
         private void TB_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            double num;
-            if (!double.TryParse(((TextBox) sender).Text, out num))
+            double value;
+            if (!double.TryParse(((TextBox) sender).Text, out value))
             {
                 return;
             }
             if (e.Delta > 0)
             {
-                num += 0.1;
+                value += 0.1;
             }
             else
             {
-                num -= 0.1;
+                value -= 0.1;
             }
-            ((TextBox) sender).Text = num.ToString();
+            ((TextBox) sender).Text = value.ToString();
         }
     }
 }

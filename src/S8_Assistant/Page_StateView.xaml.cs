@@ -55,14 +55,14 @@ namespace S8_Assistant
 
         private void ShowWorkMode()
         {
-            byte[] numArray = new byte[] { 1, 2, 4, 8, 0x20 };
-            Path[] pathArray = new Path[] { this.IMG_M_Att, this.IMG_M_Alt, this.IMG_M_GPS, this.IMG_M_RTH, this.IMG_M_AOC };
-            for (int i = 0; i < pathArray.Length; i++)
+            byte[] modeBits = new byte[] { 1, 2, 4, 8, 0x20 };
+            Path[] modeIcons = new Path[] { this.IMG_M_Att, this.IMG_M_Alt, this.IMG_M_GPS, this.IMG_M_RTH, this.IMG_M_AOC };
+            for (int i = 0; i < modeIcons.Length; i++)
             {
-                pathArray[i].Fill = new SolidColorBrush(Color.FromArgb(0xff, 0x89, 0x8d, 0x87));
-                if ((SGlobalVariable.RecordData.FlightMode & numArray[i]) != 0)
+                modeIcons[i].Fill = new SolidColorBrush(Color.FromArgb(0xff, 0x89, 0x8d, 0x87));
+                if ((SGlobalVariable.RecordData.FlightMode & modeBits[i]) != 0)
                 {
-                    pathArray[i].Fill = new SolidColorBrush(Color.FromArgb(0xff, 100, 0xff, 0));
+                    modeIcons[i].Fill = new SolidColorBrush(Color.FromArgb(0xff, 100, 0xff, 0));
                 }
             }
         }

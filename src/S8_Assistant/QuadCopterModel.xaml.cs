@@ -65,38 +65,38 @@ namespace S8_Assistant
             L_Angle_Y.Content = yaw_Z.ToString("F1"); ;
 
             pitch=pitch_X; roll=roll_Y; yaw=yaw_Z;
-            var Scale11 = Math.Cos(yaw  / 2 * Math.PI / 180);
-            var Scale12 = Math.Sin(yaw  / 2 * Math.PI / 180);
-            var Scale21 = Math.Cos(pitch / 2 * Math.PI / 180);
-            var Scale22 = Math.Sin(pitch / 2 * Math.PI / 180);
-            var Scale31 = Math.Cos(roll / 2 * Math.PI / 180);
-            var Scale32 = Math.Sin(roll / 2 * Math.PI / 180);
-            double Scaleedao = Scale11 * Scale21;
-            double Scaleedao2 = Scale12 * Scale22;
+            var cy = Math.Cos(yaw  / 2 * Math.PI / 180);
+            var sy = Math.Sin(yaw  / 2 * Math.PI / 180);
+            var cp = Math.Cos(pitch / 2 * Math.PI / 180);
+            var sp = Math.Sin(pitch / 2 * Math.PI / 180);
+            var cr = Math.Cos(roll / 2 * Math.PI / 180);
+            var sr = Math.Sin(roll / 2 * Math.PI / 180);
+            double cycp = cy * cp;
+            double sysp = sy * sp;
 
-            double w = Scaleedao * Scale31 - (Scaleedao2 * Scale32);
-            double x1 = (Scaleedao  * Scale32 + Scaleedao2 * Scale31);
+            double w = cycp * cr - (sysp * sr);
+            double axisX = (cycp  * sr + sysp * cr);
 
 
             
-            double ls10 = (Scale12 * Scale21 * Scale31 + Scale11 * Scale22 * Scale32);
-            double ling = Scale11 * Scale22 * Scale31 - Scale12 * Scale21 * Scale32;
+            double axisY = (sy * cp * cr + cy * sp * sr);
+            double axisZ = cy * sp * cr - sy * cp * sr;
              
-            double WW = (2 * (Math.Acos(w) * 180 / Math.PI));
-            double R = x1 * x1 + ls10 * ls10 + ling * ling;
-            if (R < 0.001)
+            double angle = (2 * (Math.Acos(w) * 180 / Math.PI));
+            double norm = axisX * axisX + axisY * axisY + axisZ * axisZ;
+            if (norm < 0.001)
             {
-                x1 = 1;
-                ling=ls10=0;
+                axisX = 1;
+                axisZ=axisY=0;
             }
             else
             {
-                R = Math.Sqrt(R);
-                x1 = x1 / R;
-                ling /= R;
-                ls10 /= R;
+                norm = Math.Sqrt(norm);
+                axisX = axisX / norm;
+                axisZ /= norm;
+                axisY /= norm;
             }
-            QuadMode1.Transform = new RotateTransform3D(new AxisAngleRotation3D(new Vector3D(x1, ls10, ling), WW));
+            QuadMode1.Transform = new RotateTransform3D(new AxisAngleRotation3D(new Vector3D(axisX, axisY, axisZ), angle));
 
         }
     }
