@@ -27,7 +27,7 @@ namespace S8_Assistant.Tests
             Array.Clear(SGlobalVariable.SysEEPRom, 0, SGlobalVariable.SysEEPRom.Length);
             SGlobalVariable.mUsbCommunication = new HidUsbCommunication();
             SGlobalVariable.mUsbCommunication.Port.Open(s8, S8Simulator.ReportLength, S8Simulator.ReportLength);
-            SGlobalVariable.mUsbCommunication.ComIsComplete += logic.Evnet_IsComComplete;
+            SGlobalVariable.mUsbCommunication.ComIsComplete += logic.Event_IsComComplete;
             SGlobalVariable.mUsbCommunication.ComIsComplete += delegate { handled.Set(); };
             SGlobalVariable.ReadParameterFromAircraft = new SGlobalVariable.WriteToAircraft(logic.TimeToReadParameter);
         }
@@ -86,7 +86,7 @@ namespace S8_Assistant.Tests
             Assert.NotEqual(first.fAttX, second.fAttX);
             Assert.Equal(1500 + second.RcInput[0], second.RcInput[10]);
             Assert.Equal(s8.SwitchInputs[2], second.RcInput[16]);
-            Assert.InRange(second.BatterVolatge, 100, 130);
+            Assert.InRange(second.BatteryVoltage, 100, 130);
             Assert.Equal(1, second.FlightMode & 1);
         }
 

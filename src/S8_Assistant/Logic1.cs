@@ -201,7 +201,7 @@ namespace S8_Assistant
 
 
         //收到飞机回复：命令成功
-        public void Evnet_IsComComplete(byte cmd, byte[] databuf, int datalen)
+        public void Event_IsComComplete(byte cmd, byte[] databuf, int datalen)
         {
             if (cmd == SGlobalVariable.CI_SetSysPram1)
             {

@@ -241,7 +241,7 @@ namespace S8_Assistant
 
             SGlobalVariable.mUsbCommunication.Init(this);
             SGlobalVariable.mUsbCommunication.Open();
-            SGlobalVariable.mUsbCommunication.ComIsComplete += Evnet_IsComComplete;
+            SGlobalVariable.mUsbCommunication.ComIsComplete += Event_IsComComplete;
             // Other code can start a parameter read through this global delegate, which points at
             // Logic1.TimeToReadParameter.
             SGlobalVariable.ReadParameterFromAircraft = new SGlobalVariable.WriteToAircraft(mLogic1.TimeToReadParameter);
@@ -286,7 +286,7 @@ namespace S8_Assistant
         }
         /// <summary>
         /// Refreshes only the three pages that edit settings; the System, state map and data chart
-        /// pages refresh from transfer results in Evnet_IsComComplete.
+        /// pages refresh from transfer results in Event_IsComComplete.
         /// </summary>
         public void CallBack_UpdateParameterToUI(object sender)
         {
@@ -304,20 +304,20 @@ namespace S8_Assistant
             mPage_StableSetting.UpdateParameterTable();
             mPage_Safe.UpdateParameterTable();
         }
-        public void Evnet_IsComComplete(byte cmd,byte[] databuf,int datalen)
+        public void Event_IsComComplete(byte cmd,byte[] databuf,int datalen)
         {
             // USB completions can arrive on another thread; Dispatcher.Invoke re-enters this
             // method on the UI thread and blocks the caller until it finishes, so pages are only
             // touched on the UI thread.
             if (this.Dispatcher.Thread != Thread.CurrentThread)
             {
-                this.Dispatcher.Invoke(new HidUsbCommunication.Evnet_ComComplete(Evnet_IsComComplete), new object[] { cmd,databuf,datalen});
+                this.Dispatcher.Invoke(new HidUsbCommunication.Event_ComComplete(Event_IsComComplete), new object[] { cmd,databuf,datalen});
             }
             else
             {
                 // Logic1 processes every reply first; the two commands below then also refresh
                 // pages.
-                mLogic1.Evnet_IsComComplete(cmd, databuf, datalen);
+                mLogic1.Event_IsComComplete(cmd, databuf, datalen);
                 if(cmd == SGlobalVariable.CI_GetRecData)//recordata
                 {
                     // A record-data reply is unpacked into the global RecordData structure before
@@ -358,7 +358,7 @@ namespace S8_Assistant
 
             // The title shows the menu grid's tooltip; the Read and Write buttons are shown by
             // default and hidden below for pages that do not edit parameters.
-            this.mTtile.Content = ((Grid)sender).ToolTip;
+            this.mTitle.Content = ((Grid)sender).ToolTip;
             this.RWPlane.Visibility = System.Windows.Visibility.Visible;
             // The page number is the grid name after its fourth character, so g_m_3 gives 3; a
             // number outside 1 to 6 leaves the frame unchanged.

@@ -30,7 +30,7 @@ namespace S8_Assistant
         {
             SGlobalVariable.tRecordData record = SGlobalVariable.RecordData;
             Osc1.WriteData(new int[] { (int)record.fAttX, (int)record.fAttY, (int)record.fAttZ,
-                record.RcInput[0], record.RcInput[1], record.RcInput[2], record.RcInput[3], record.BatterVolatge });
+                record.RcInput[0], record.RcInput[1], record.RcInput[2], record.RcInput[3], record.BatteryVoltage });
         }
     }
 }

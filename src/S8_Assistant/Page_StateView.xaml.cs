@@ -31,7 +31,7 @@ namespace S8_Assistant
             this.TB_CH_CH7.Text = Application.Current.Resources.MergedDictionaries[0]["LS_SV_CH_CH7"].ToString() + ":" + SGlobalVariable.RecordData.RcInput[16];
             this.QModel_RC.Rotation(-(SGlobalVariable.RecordData.RcInput[0] / 10.0), -(SGlobalVariable.RecordData.RcInput[1] / 10.0), -(SGlobalVariable.RecordData.RcInput[3] / 10.0));
             this.PB_Thrittle.Value = SGlobalVariable.RecordData.RcInput[2];
-            this.TB_BatteryVoltage.Text = (((double) SGlobalVariable.RecordData.BatterVolatge) / 10).ToString("F1") + "v";
+            this.TB_BatteryVoltage.Text = (((double) SGlobalVariable.RecordData.BatteryVoltage) / 10).ToString("F1") + "v";
             this.ShowWorkMode();
         }
 

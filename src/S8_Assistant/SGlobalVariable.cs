@@ -74,7 +74,7 @@ namespace RendaRo
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 17)]
             public short[] RcInput;
             // Tenths of a volt.
-            public ushort BatterVolatge;
+            public ushort BatteryVoltage;
             // 1 ATT, 2 ALT, 4 GPS, 8 RTH, 0x20 AOC.
             public byte FlightMode;
         }

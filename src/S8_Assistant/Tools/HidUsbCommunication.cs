@@ -17,12 +17,12 @@ namespace S8_Assistant.Tools
 {
     public class HidUsbCommunication
     {
-        public delegate void Evnet_ComComplete(byte cmd, byte[] databuf, int datalen);
+        public delegate void Event_ComComplete(byte cmd, byte[] databuf, int datalen);
 
         /// <summary>
         /// Raised once for each whole, valid reply frame.
         /// </summary>
-        public event Evnet_ComComplete ComIsComplete;
+        public event Event_ComComplete ComIsComplete;
 
         private const int S8VendorId = 0x0483;
         private const int S8ProductId = 0x5750;
@@ -115,7 +115,7 @@ namespace S8_Assistant.Tools
                 // The waiter is released first: the handlers may wait for the waiting thread.
                 if (cmd == waitCmd)
                     replyEvent.Set();
-                Evnet_ComComplete handler = ComIsComplete;
+                Event_ComComplete handler = ComIsComplete;
                 if (handler != null)
                     handler(cmd, payload, payload.Length);
             }
