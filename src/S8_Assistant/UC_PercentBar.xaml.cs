@@ -3,11 +3,11 @@ using System.Windows.Controls;
 namespace S8_Assistant
 {
     /// <summary>
-    /// UC_1.xaml 的交互逻辑
+    /// UC_PercentBar.xaml 的交互逻辑
     /// </summary>
-    public partial class UC_1 : UserControl
+    public partial class UC_PercentBar : UserControl
     {
-        public UC_1()
+        public UC_PercentBar()
         {
             InitializeComponent();
         }
@@ -19,7 +19,7 @@ namespace S8_Assistant
             if(per>1)per=1;
             W *= per;
             W = this.ActualWidth - 6-W;//颜色
-            r1.Margin = new System.Windows.Thickness(3, 2, W, 2);
+            Bar.Margin = new System.Windows.Thickness(3, 2, W, 2);
         }
     }
 }
